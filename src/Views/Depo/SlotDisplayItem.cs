@@ -1,0 +1,9 @@
+using Depo_ve_Üretim_Takip.Models;
+
+namespace Depo_ve_Üretim_Takip.Views.Depo
+{
+    public class SlotDisplayItem2 : WarehouseSlot
+    {
+        public string SlotDisplayName => $"Alan {SlotNumber}";
+    }
+}
