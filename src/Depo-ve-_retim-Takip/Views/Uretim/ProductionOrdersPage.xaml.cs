@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Text.Json.Serialization;
 using System.Windows;
 using System.Windows.Controls;
-using Depo_ve_Üretim_Takip.Dialogs;
 using Depo_ve_Üretim_Takip.Models;
 using Depo_ve_Üretim_Takip.Services;
 
