@@ -129,7 +129,7 @@ namespace Depo_ve_Üretim_Takip.Modals
         private class CategoryRow
         {
             public int Id { get; set; }
-            public string CategoryName { get; set; } = "";
+            [System.Text.Json.Serialization.JsonPropertyName("name")] public string CategoryName { get; set; } = "";
             public string CategoryType { get; set; } = "";
         }
     }

@@ -241,8 +241,8 @@ namespace Depo_ve_Üretim_Takip.Views.Uretim
                 {
                     company_id = GlobalSettings.CurrentCompanyId,
                     product_id = selectedProduct.Id,
-                    quantity = qty * printCount, // Toplam üretim miktarı
-                    recorded_by = GlobalSettings.CurrentUserId
+                    produced_quantity = qty * printCount, // Toplam üretim miktarı
+                    user_id = GlobalSettings.CurrentUserId
                 };
                 var prodResponse = await ApiService.ExecuteAsync<object>(new ApiRequest { Action = "create", Table = "production_records", Data = prodRecord });
 
@@ -297,8 +297,8 @@ namespace Depo_ve_Üretim_Takip.Views.Uretim
                         product_id = selectedProduct.Id,
                         quantity = qty,
                         status = "Boşta",
-                        recorded_by = GlobalSettings.CurrentUserId,
-                        slot_id = slotForThisQr.Id
+                        user_id = GlobalSettings.CurrentUserId,
+                        warehouse_slot_id = slotForThisQr.Id
                     };
 
                     if (assignedWarehouseIds != null && !assignedWarehouseIds.Contains(slotForThisQr.WarehouseId))

@@ -11,6 +11,9 @@ namespace Depo_ve_Üretim_Takip.Views.Ayarlar
         public EtiketTasarimiPage()
         {
             InitializeComponent();
+            TxtWidth.Text = GlobalSettings.LabelWidthMm.ToString();
+            TxtHeight.Text = GlobalSettings.LabelHeightMm.ToString();
+            CmbOrientation.SelectedIndex = GlobalSettings.LabelOrientation;
             Loaded += (s, e) => UpdatePreview();
         }
 
@@ -186,6 +189,17 @@ namespace Depo_ve_Üretim_Takip.Views.Ayarlar
 
         private void BtnSave_Click(object sender, RoutedEventArgs e)
         {
+            if (!double.TryParse(TxtWidth.Text, out double widthMm) || !double.TryParse(TxtHeight.Text, out double heightMm))
+            {
+                MessageBox.Show("Lütfen genişlik ve yükseklik için geçerli sayısal değerler girin.", "Uyarı", MessageBoxButton.OK, MessageBoxImage.Warning);
+                return;
+            }
+
+            GlobalSettings.LabelWidthMm = widthMm;
+            GlobalSettings.LabelHeightMm = heightMm;
+            GlobalSettings.LabelOrientation = CmbOrientation.SelectedIndex;
+            GlobalSettings.Save();
+
             MessageBox.Show("Etiket tasarım ayarları (Boyut ve Oryantasyon) başarıyla kaydedildi.", "Başarılı", MessageBoxButton.OK, MessageBoxImage.Information);
         }
     }
