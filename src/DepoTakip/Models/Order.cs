@@ -8,7 +8,7 @@ namespace Depo_ve_Üretim_Takip.Models
         public int Id { get; set; }
         public int CustomerId { get; set; }
         public DateTime OrderDate { get; set; }
-        public string Status { get; set; } = "Beklemede";
+        public string Status { get; set; } = "";
 
         // Frontend'de join ile eşleştirilecek
         public string CustomerName { get; set; } = "";

@@ -7,9 +7,9 @@ namespace Depo_ve_Üretim_Takip.Models
         public string FullName { get; set; } = "";
         public string Username { get; set; } = "";
         public string PasswordHash { get; set; } = "";
-        public string Role { get; set; } = "staff";
+        public string Role { get; set; } = "";
         public string PagePermissions { get; set; } = "";
         public string AndroidPermissions { get; set; } = "";
-        public bool IsActive { get; set; } = true;
+        public bool IsActive { get; set; }
     }
 }
