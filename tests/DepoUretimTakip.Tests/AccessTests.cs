@@ -156,6 +156,20 @@ public class AccessTests
     }
 
     [Fact]
+    public async Task Company_and_licence_details_are_read_for_the_current_company()
+    {
+        var company = await StubApi.Create<System.Text.Json.JsonElement>("companies", new { name = "Yıldız Plastik", tax_number = "1234567890", email = "info@yildiz.com.tr", phone = "0212 555 00 00" });
+        GlobalSettings.CurrentCompanyId = company.GetProperty("id").GetInt32();
+        await StubApi.Create<object>("licenses", new { company_id = GlobalSettings.CurrentCompanyId, license_key = "ABCD-EFGH-1234", hwid = HardwareId.Get(), is_active = true, expiry_date = (DateTime?)null });
+
+        // FirmaBilgileriPage.LoadDataAsync
+        var details = await StubApi.Data<Company>(new ApiRequest { Action = "getById", Table = "companies", Id = GlobalSettings.CurrentCompanyId });
+        Assert.Equal(("Yıldız Plastik", "1234567890", "info@yildiz.com.tr"), (details.Name, details.TaxNumber, details.Email));
+        var licence = Assert.Single(await StubApi.All<License>("licenses"));
+        Assert.Equal(("ABCD-EFGH-1234", HardwareId.Get(), true, (DateTime?)null), (licence.LicenseKey, licence.Hwid, licence.IsActive, licence.ExpiryDate));
+    }
+
+    [Fact]
     public async Task Bug_report_is_accepted()
     {
         // HataBildirPage.BtnSubmit_Click
