@@ -139,10 +139,7 @@ public class AccessTests
     public async Task Unreachable_API_comes_back_as_a_failed_response_with_a_message()
     {
         string apiUrl = GlobalSettings.ApiUrl;
-        var probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
-        probe.Start();
-        GlobalSettings.ApiUrl = $"http://127.0.0.1:{((System.Net.IPEndPoint)probe.LocalEndpoint).Port}/api";
-        probe.Stop();
+        GlobalSettings.ApiUrl = StubApi.FreeLoopbackUrl();  // nothing listens there
         try
         {
             var response = await ApiService.ExecuteAsync<List<Customer>>(new ApiRequest { Action = "getAll", Table = "customers", CompanyId = 1 });

@@ -13,14 +13,18 @@ public sealed class StubApi : IDisposable
 
     public StubApi()
     {
+        GlobalSettings.ApiUrl = FreeLoopbackUrl();
+        _server = new ApiServer.Server(GlobalSettings.ApiUrl);
+        _server.Start();
+    }
+
+    public static string FreeLoopbackUrl()
+    {
         var probe = new TcpListener(IPAddress.Loopback, 0);
         probe.Start();
         int port = ((IPEndPoint)probe.LocalEndpoint).Port;
         probe.Stop();
-
-        GlobalSettings.ApiUrl = $"http://127.0.0.1:{port}/api";
-        _server = new ApiServer.Server(GlobalSettings.ApiUrl);
-        _server.Start();
+        return $"http://127.0.0.1:{port}/api";
     }
 
     // Each test works in a company of its own, as the app does after the licence check.
