@@ -17,7 +17,8 @@ public class ProductionTests
         return user.Id;
     }
 
-    private static Task<QrCode> Label(int productId, decimal quantity, string status, int? slotId = null) =>
+    // EtiketYazdirPage.BtnPrint_Click: the qr_codes record of one label
+    internal static Task<QrCode> Label(int productId, decimal quantity, string status, int? slotId = null) =>
         StubApi.Create<QrCode>("qr_codes", new
         {
             company_id = GlobalSettings.CurrentCompanyId, qr_data = $"qr-{Guid.NewGuid():N}", product_id = productId, quantity, status,

@@ -48,41 +48,55 @@ public class WarehouseTests
     }
 
     [Fact]
-    public async Task Bulk_move_empties_the_source_slot_fills_the_target_and_reports_out_and_in()
+    public async Task Bulk_move_carries_every_label_of_a_slot_with_its_quantity_and_product_and_reports_out_and_in()
     {
         StubApi.NewCompany();
-        var product = await ProductTests.AddProduct("Kova");
-        int source = await AddWarehouse("Depo A", 1);
+        var kova = await ProductTests.AddProduct("Kova");
+        var legen = await ProductTests.AddProduct("Leğen");
+        int source = await AddWarehouse("Depo A", 2);
         int target = await AddWarehouse("Depo B", 2);
         var slots = await StubApi.All<WarehouseSlot>("warehouse_slots");
-        var from = slots.Single(s => s.WarehouseId == source);
-        var to = slots.First(s => s.WarehouseId == target);
-        await StubApi.Data<object>(new ApiRequest { Action = "update", Table = "warehouse_slots", Id = from.Id, Data = new { quantity = 40m, companyId = GlobalSettings.CurrentCompanyId } });
-        var qr = await StubApi.Create<QrCode>("qr_codes", new { company_id = GlobalSettings.CurrentCompanyId, qr_data = "qr-1", product_id = product.Id, quantity = 40m, status = "Stoğa Eklendi", warehouse_slot_id = from.Id });
+        await ProductionTests.Label(kova.Id, 40, "Stoğa Eklendi", slots.Single(s => s.WarehouseId == source && s.SlotNumber == 1).Id);
+        await ProductionTests.Label(legen.Id, 15, "Boşta", slots.Single(s => s.WarehouseId == source && s.SlotNumber == 2).Id);
 
-        // TopluTasimaModal.BtnMove_Click for one full slot
-        await StubApi.Data<object>(new ApiRequest { Action = "update", Table = "qr_codes", Id = qr.Id, Data = new { warehouseSlotId = to.Id, companyId = GlobalSettings.CurrentCompanyId } });
-        await StubApi.Data<object>(new ApiRequest { Action = "update", Table = "warehouse_slots", Id = from.Id, Data = new { isFull = false, quantity = 0, companyId = GlobalSettings.CurrentCompanyId } });
-        await StubApi.Data<object>(new ApiRequest { Action = "update", Table = "warehouse_slots", Id = to.Id, Data = new { isFull = true, quantity = 40m, companyId = GlobalSettings.CurrentCompanyId } });
-        foreach (var (type, warehouseId, name, slotId) in new[] { ("OUT", source, "Depo A", from.Id), ("IN", target, "Depo B", to.Id) })
+        // DepoYonetimiPage.LoadDataAsync: full slots take their product from a "Stoğa Eklendi" label
+        var labels = await StubApi.All<QrCode>("qr_codes");
+        slots = await StubApi.All<WarehouseSlot>("warehouse_slots");
+        var sourceSlots = slots.Where(s => s.WarehouseId == source && s.IsFull).ToList();
+        sourceSlots.ForEach(s => s.ProductId = labels.FirstOrDefault(q => q.WarehouseSlotId == s.Id && q.Status == "Stoğa Eklendi")?.ProductId);
+        var freeSlots = slots.Where(s => s.WarehouseId == target && !s.IsFull).OrderBy(s => s.SlotNumber).ToList();
+
+        // TopluTasimaModal.BtnMove_Click
+        for (int i = 0; i < sourceSlots.Count; i++)
         {
-            await StubApi.Create<object>("warehouse_movements", new
+            var (from, dest) = (sourceSlots[i], freeSlots[i]);
+            var slotQrs = labels.Where(q => q.WarehouseSlotId == from.Id).ToList();
+            decimal quantity = slotQrs.Sum(q => q.Quantity);
+            int? productId = from.ProductId ?? slotQrs.FirstOrDefault()?.ProductId;
+            foreach (var qr in slotQrs)
+                await StubApi.Data<object>(new ApiRequest { Action = "update", Table = "qr_codes", Id = qr.Id, Data = new { warehouseSlotId = dest.Id, companyId = GlobalSettings.CurrentCompanyId } });
+            await StubApi.Data<object>(new ApiRequest { Action = "update", Table = "warehouse_slots", Id = from.Id, Data = new { isFull = false, quantity = 0, companyId = GlobalSettings.CurrentCompanyId } });
+            await StubApi.Data<object>(new ApiRequest { Action = "update", Table = "warehouse_slots", Id = dest.Id, Data = new { isFull = true, quantity, companyId = GlobalSettings.CurrentCompanyId } });
+            foreach (var (type, warehouseId, name, slotId) in new[] { ("OUT", source, "Depo A", from.Id), ("IN", target, "Depo B", dest.Id) })
             {
-                companyId = GlobalSettings.CurrentCompanyId, warehouseId, slotId, productId = (int?)product.Id, quantity = 40m, movementType = type,
-                userId = GlobalSettings.CurrentUserId, warehouseName = name, productName = "Kova", userName = "", description = "Toplu taşıma"
-            });
+                await StubApi.Create<object>("warehouse_movements", new
+                {
+                    companyId = GlobalSettings.CurrentCompanyId, warehouseId, slotId, productId, quantity, movementType = type,
+                    userId = GlobalSettings.CurrentUserId, warehouseName = name, productName = from.ProductName, userName = "", description = "Toplu taşıma"
+                });
+            }
         }
 
         slots = await StubApi.All<WarehouseSlot>("warehouse_slots");
-        Assert.Equal((false, 0m), (slots.Single(s => s.Id == from.Id).IsFull, slots.Single(s => s.Id == from.Id).Quantity));
-        Assert.Equal((true, 40m), (slots.Single(s => s.Id == to.Id).IsFull, slots.Single(s => s.Id == to.Id).Quantity));
-        Assert.Equal(to.Id, Assert.Single(await StubApi.All<QrCode>("qr_codes")).WarehouseSlotId);
+        Assert.All(slots.Where(s => s.WarehouseId == source), s => Assert.False(s.IsFull));
+        Assert.Equal(new[] { (true, 40m), (true, 15m) }, slots.Where(s => s.WarehouseId == target).OrderBy(s => s.SlotNumber).Select(s => (s.IsFull, s.Quantity)));
+        var targetSlotIds = freeSlots.Select(s => s.Id).ToList();
+        Assert.All(await StubApi.All<QrCode>("qr_codes"), q => Assert.Contains(q.WarehouseSlotId ?? 0, targetSlotIds));
 
-        // DepoRaporlariPage: today's movements, filtered by warehouse
-        var movements = (await StubApi.All<WarehouseMovement>("warehouse_movements")).Where(m => m.MovementDate >= DateTime.Today).ToList();
-        Assert.Equal(2, movements.Count);
-        var outOfSource = Assert.Single(movements, m => m.WarehouseId == source);
-        Assert.Equal(("OUT", 40m, "Kova", "Toplu taşıma"), (outOfSource.MovementType, outOfSource.Quantity, outOfSource.ProductName, outOfSource.Description));
-        Assert.Equal("IN", Assert.Single(movements, m => m.WarehouseId == target).MovementType);
+        // DepoRaporlariPage.LoadDataAsync
+        var movements = await StubApi.All<WarehouseMovement>("warehouse_movements");
+        var expected = new[] { (kova.Id, 40m), (legen.Id, 15m) };
+        Assert.Equal(expected, movements.Where(m => m.MovementType == "OUT" && m.WarehouseId == source).Select(m => (m.ProductId, m.Quantity)));
+        Assert.Equal(expected, movements.Where(m => m.MovementType == "IN" && m.WarehouseId == target).Select(m => (m.ProductId, m.Quantity)));
     }
 }

@@ -78,16 +78,20 @@ namespace Depo_ve_Üretim_Takip.Modals
                     var source = sourceSlots[i];
                     var dest = freeSlots[i];
 
-                    foreach (var qr in qrCodes.Where(q => q.WarehouseSlotId == source.Id && q.Status == "Stoğa Eklendi"))
+                    var slotQrs = qrCodes.Where(q => q.WarehouseSlotId == source.Id).ToList();
+                    decimal quantity = slotQrs.Sum(q => q.Quantity);
+                    int? productId = source.ProductId ?? slotQrs.FirstOrDefault()?.ProductId;
+
+                    foreach (var qr in slotQrs)
                     {
                         await ApiService.ExecuteAsync<object>(new ApiRequest { Action = "update", Table = "qr_codes", Id = qr.Id, Data = new { warehouseSlotId = dest.Id, companyId = GlobalSettings.CurrentCompanyId } });
                     }
 
                     await ApiService.ExecuteAsync<object>(new ApiRequest { Action = "update", Table = "warehouse_slots", Id = source.Id, Data = new { isFull = false, quantity = 0, companyId = GlobalSettings.CurrentCompanyId } });
-                    await ApiService.ExecuteAsync<object>(new ApiRequest { Action = "update", Table = "warehouse_slots", Id = dest.Id, Data = new { isFull = true, quantity = source.Quantity, companyId = GlobalSettings.CurrentCompanyId } });
+                    await ApiService.ExecuteAsync<object>(new ApiRequest { Action = "update", Table = "warehouse_slots", Id = dest.Id, Data = new { isFull = true, quantity, companyId = GlobalSettings.CurrentCompanyId } });
 
-                    await CreateMovementAsync("OUT", source.WarehouseId, source.WarehouseName, source.Id, source);
-                    await CreateMovementAsync("IN", target.Id, target.Name, dest.Id, source);
+                    await CreateMovementAsync("OUT", source.WarehouseId, source.WarehouseName, source.Id, source, productId, quantity);
+                    await CreateMovementAsync("IN", target.Id, target.Name, dest.Id, source, productId, quantity);
                 }
 
                 MessageBox.Show($"{sourceSlots.Count} alan '{target.Name}' deposuna taşındı.", "Başarılı", MessageBoxButton.OK, MessageBoxImage.Information);
@@ -103,7 +107,7 @@ namespace Depo_ve_Üretim_Takip.Modals
             }
         }
 
-        private static async Task CreateMovementAsync(string movementType, int warehouseId, string warehouseName, int slotId, WarehouseSlot source)
+        private static async Task CreateMovementAsync(string movementType, int warehouseId, string warehouseName, int slotId, WarehouseSlot source, int? productId, decimal quantity)
         {
             await ApiService.ExecuteAsync<object>(new ApiRequest
             {
@@ -114,8 +118,8 @@ namespace Depo_ve_Üretim_Takip.Modals
                     companyId = GlobalSettings.CurrentCompanyId,
                     warehouseId,
                     slotId,
-                    productId = source.ProductId,
-                    quantity = source.Quantity,
+                    productId,
+                    quantity,
                     movementType,
                     userId = GlobalSettings.CurrentUserId,
                     warehouseName,
