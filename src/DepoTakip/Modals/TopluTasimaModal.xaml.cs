@@ -71,7 +71,12 @@ namespace Depo_ve_Üretim_Takip.Modals
                 }
 
                 var qrRes = await ApiService.ExecuteAsync<List<QrCode>>(new ApiRequest { Action = "getAll", Table = "qr_codes", CompanyId = GlobalSettings.CurrentCompanyId });
-                var qrCodes = qrRes?.Data ?? new List<QrCode>();
+                if (qrRes == null || !qrRes.Success || qrRes.Data == null)
+                {
+                    MessageBox.Show("Etiketler yüklenemedi, taşıma yapılmadı: " + qrRes?.Message, "Hata", MessageBoxButton.OK, MessageBoxImage.Error);
+                    return;
+                }
+                var qrCodes = qrRes.Data;
 
                 for (int i = 0; i < sourceSlots.Count; i++)
                 {
@@ -84,14 +89,14 @@ namespace Depo_ve_Üretim_Takip.Modals
 
                     foreach (var qr in slotQrs)
                     {
-                        await ApiService.ExecuteAsync<object>(new ApiRequest { Action = "update", Table = "qr_codes", Id = qr.Id, Data = new { warehouseSlotId = dest.Id, companyId = GlobalSettings.CurrentCompanyId } });
+                        if (MoveFailed(await ApiService.ExecuteAsync<object>(new ApiRequest { Action = "update", Table = "qr_codes", Id = qr.Id, Data = new { warehouseSlotId = dest.Id, companyId = GlobalSettings.CurrentCompanyId } }))) return;
                     }
 
-                    await ApiService.ExecuteAsync<object>(new ApiRequest { Action = "update", Table = "warehouse_slots", Id = source.Id, Data = new { isFull = false, quantity = 0, companyId = GlobalSettings.CurrentCompanyId } });
-                    await ApiService.ExecuteAsync<object>(new ApiRequest { Action = "update", Table = "warehouse_slots", Id = dest.Id, Data = new { isFull = true, quantity, companyId = GlobalSettings.CurrentCompanyId } });
+                    if (MoveFailed(await ApiService.ExecuteAsync<object>(new ApiRequest { Action = "update", Table = "warehouse_slots", Id = source.Id, Data = new { isFull = false, quantity = 0, companyId = GlobalSettings.CurrentCompanyId } }))) return;
+                    if (MoveFailed(await ApiService.ExecuteAsync<object>(new ApiRequest { Action = "update", Table = "warehouse_slots", Id = dest.Id, Data = new { isFull = true, quantity, companyId = GlobalSettings.CurrentCompanyId } }))) return;
 
-                    await CreateMovementAsync("OUT", source.WarehouseId, source.WarehouseName, source.Id, source, productId, quantity);
-                    await CreateMovementAsync("IN", target.Id, target.Name, dest.Id, source, productId, quantity);
+                    if (MoveFailed(await CreateMovementAsync("OUT", source.WarehouseId, source.WarehouseName, source.Id, source, productId, quantity))) return;
+                    if (MoveFailed(await CreateMovementAsync("IN", target.Id, target.Name, dest.Id, source, productId, quantity))) return;
                 }
 
                 MessageBox.Show($"{sourceSlots.Count} alan '{target.Name}' deposuna taşındı.", "Başarılı", MessageBoxButton.OK, MessageBoxImage.Information);
@@ -107,9 +112,18 @@ namespace Depo_ve_Üretim_Takip.Modals
             }
         }
 
-        private static async Task CreateMovementAsync(string movementType, int warehouseId, string warehouseName, int slotId, WarehouseSlot source, int? productId, decimal quantity)
+        // Yarıda kalan taşıma bildirilir ve pencere kapanır: sayfa alanların son durumunu yeniden yükler
+        private bool MoveFailed(ApiResponse<object>? response)
         {
-            await ApiService.ExecuteAsync<object>(new ApiRequest
+            if (response != null && response.Success) return false;
+            MessageBox.Show("Taşıma yarıda kaldı: " + response?.Message, "Hata", MessageBoxButton.OK, MessageBoxImage.Error);
+            DialogResult = true;
+            return true;
+        }
+
+        private static Task<ApiResponse<object>?> CreateMovementAsync(string movementType, int warehouseId, string warehouseName, int slotId, WarehouseSlot source, int? productId, decimal quantity)
+        {
+            return ApiService.ExecuteAsync<object>(new ApiRequest
             {
                 Action = "create",
                 Table = "warehouse_movements",

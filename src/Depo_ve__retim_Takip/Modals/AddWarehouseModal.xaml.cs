@@ -75,7 +75,7 @@ namespace Depo_ve_Üretim_Takip.Modals
         {
             if (string.IsNullOrWhiteSpace(TxtName.Text))
             {
-                MessageBox.Show("Lütfen depo adını doldurun.", "Uyard", MessageBoxButton.OK, MessageBoxImage.Warning);
+                MessageBox.Show("Lütfen depo adını doldurun.", "Uyarı", MessageBoxButton.OK, MessageBoxImage.Warning);
                 return;
             }
 
@@ -131,6 +131,12 @@ namespace Depo_ve_Üretim_Takip.Modals
                 {
                     // Add the missing slots after the existing ones
                     var slotsResult = await ApiService.ExecuteAsync<List<WarehouseSlot>>(new ApiRequest { Action = "getAll", Table = "warehouse_slots", CompanyId = GlobalSettings.CurrentCompanyId });
+                    if (slotsResult == null || !slotsResult.Success)
+                    {
+                        MessageBox.Show("Depo kaydedildi ancak depo alanları okunamadı: " + slotsResult?.Message, "Hata", MessageBoxButton.OK, MessageBoxImage.Error);
+                        DialogResult = true;
+                        return;
+                    }
                     var existingSlots = slotsResult?.Data?.Where(s => s.WarehouseId == warehouseId).ToList() ?? new List<WarehouseSlot>();
                     int existingCount = existingSlots.Count;
 
@@ -138,7 +144,7 @@ namespace Depo_ve_Üretim_Takip.Modals
                     {
                         for (int n = existingCount + 1; n <= slotCount; n++)
                         {
-                            await ApiService.ExecuteAsync<object>(new ApiRequest
+                            var slotResult = await ApiService.ExecuteAsync<object>(new ApiRequest
                             {
                                 Action = "create",
                                 Table  = "warehouse_slots",
@@ -151,25 +157,37 @@ namespace Depo_ve_Üretim_Takip.Modals
                                     companyId = GlobalSettings.CurrentCompanyId
                                 }
                             });
+                            if (slotResult == null || !slotResult.Success)
+                            {
+                                MessageBox.Show("Depo kaydedildi ancak depo alanı oluşturulamadı: " + slotResult?.Message, "Hata", MessageBoxButton.OK, MessageBoxImage.Error);
+                                DialogResult = true;
+                                return;
+                            }
                         }
                     }
 
                     // Sync warehouse products: remove previous links, then add the selected ones
                     foreach (var wp in _currentWarehouseProducts)
                     {
-                        await ApiService.ExecuteAsync<object>(new ApiRequest
+                        var deleteResult = await ApiService.ExecuteAsync<object>(new ApiRequest
                         {
                             Action = "delete",
                             Table  = "warehouseproducts",
                             Id     = wp.Id
                         });
+                        if (deleteResult == null || !deleteResult.Success)
+                        {
+                            MessageBox.Show("Depo kaydedildi ancak ürün bağlantısı kaldırılamadı: " + deleteResult?.Message, "Hata", MessageBoxButton.OK, MessageBoxImage.Error);
+                            DialogResult = true;
+                            return;
+                        }
                     }
 
                     foreach (var item in LstProducts.SelectedItems)
                     {
                         if (item is not Product p) continue;
 
-                        await ApiService.ExecuteAsync<object>(new ApiRequest
+                        var linkResult = await ApiService.ExecuteAsync<object>(new ApiRequest
                         {
                             Action = "create",
                             Table  = "warehouseproducts",
@@ -180,6 +198,12 @@ namespace Depo_ve_Üretim_Takip.Modals
                                 companyId = GlobalSettings.CurrentCompanyId
                             }
                         });
+                        if (linkResult == null || !linkResult.Success)
+                        {
+                            MessageBox.Show("Depo kaydedildi ancak ürün bağlantısı kaydedilemedi: " + linkResult?.Message, "Hata", MessageBoxButton.OK, MessageBoxImage.Error);
+                            DialogResult = true;
+                            return;
+                        }
                     }
                 }
 

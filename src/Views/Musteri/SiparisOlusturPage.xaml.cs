@@ -132,7 +132,12 @@ namespace Depo_ve_Üretim_Takip.Views.Musteri
                         quantity = item.Quantity,
                         company_id = GlobalSettings.CurrentCompanyId
                     };
-                    await ApiService.ExecuteAsync<object>(new ApiRequest { Action = "create", Table = "order_items", Data = newItem });
+                    var itemResponse = await ApiService.ExecuteAsync<object>(new ApiRequest { Action = "create", Table = "order_items", Data = newItem });
+                    if (itemResponse == null || !itemResponse.Success)
+                    {
+                        MessageBox.Show($"Sipariş #{newOrderId} oluşturuldu ancak ürün satırı kaydedilemedi ({item.ProductName}): {itemResponse?.Message}", "Hata", MessageBoxButton.OK, MessageBoxImage.Error);
+                        return;
+                    }
                 }
 
                 MessageBox.Show("Sipariş başarıyla oluşturuldu.", "Başarılı", MessageBoxButton.OK, MessageBoxImage.Information);

@@ -202,7 +202,7 @@ namespace Depo_ve_Üretim_Takip.Views.Uretim
             {
                 BtnPrint.IsEnabled = false;
 
-                // 1. Hammadde stok kontrolü ve üretim kaydı
+                // 1. Hammadde stok kontrolü
                 var dependencyResponse = await ApiService.ExecuteAsync<CheckDependenciesResult>(new ApiRequest
                 {
                     Action = "check_dependencies",
@@ -237,21 +237,7 @@ namespace Depo_ve_Üretim_Takip.Views.Uretim
                     return;
                 }
 
-                var prodRecord = new
-                {
-                    company_id = GlobalSettings.CurrentCompanyId,
-                    product_id = selectedProduct.Id,
-                    produced_quantity = qty * printCount, // Toplam üretim miktarı
-                    user_id = GlobalSettings.CurrentUserId
-                };
-                var prodResponse = await ApiService.ExecuteAsync<object>(new ApiRequest { Action = "create", Table = "production_records", Data = prodRecord });
-
-                if (prodResponse == null || !prodResponse.Success)
-                {
-                    MessageBox.Show("Üretim kaydı oluşturulamadı: " + prodResponse?.Message, "Hata", MessageBoxButton.OK, MessageBoxImage.Error); BtnPrint.IsEnabled = true; return;
-                }
-
-                // 2. COM Port ve slot kontrolleri
+                // 2. COM Port ve slot kontrolleri, basılacak etiket kadar üretim kaydı
                 string comPort = GlobalSettings.SavedComPort;
                 int baudRate = GlobalSettings.SavedBaudRate;
 
@@ -277,6 +263,20 @@ namespace Depo_ve_Üretim_Takip.Views.Uretim
                 {
                     MessageBox.Show($"Toplam {printCount} etiket istendi ama yalnızca {actualPrint} boş alan mevcut.\n{actualPrint} etiket basılacak.",
                         "Kapasite Uyarısı", MessageBoxButton.OK, MessageBoxImage.Warning);
+                }
+
+                var prodRecord = new
+                {
+                    company_id = GlobalSettings.CurrentCompanyId,
+                    product_id = selectedProduct.Id,
+                    produced_quantity = qty * actualPrint, // Basılacak etiketlerin toplam miktarı
+                    user_id = GlobalSettings.CurrentUserId
+                };
+                var prodResponse = await ApiService.ExecuteAsync<object>(new ApiRequest { Action = "create", Table = "production_records", Data = prodRecord });
+
+                if (prodResponse == null || !prodResponse.Success)
+                {
+                    MessageBox.Show("Üretim kaydı oluşturulamadı: " + prodResponse?.Message, "Hata", MessageBoxButton.OK, MessageBoxImage.Error); BtnPrint.IsEnabled = true; return;
                 }
 
                 // 3. Etiketleri Oluştur ve Slotları İşaretle
@@ -317,7 +317,13 @@ namespace Depo_ve_Üretim_Takip.Views.Uretim
                         assignedWarehouseIds.Add(slotForThisQr.WarehouseId);
                     }
 
-                    await ApiService.ExecuteAsync<object>(new ApiRequest { Action = "create", Table = "qr_codes", Data = qrRec });
+                    var qrResponse = await ApiService.ExecuteAsync<object>(new ApiRequest { Action = "create", Table = "qr_codes", Data = qrRec });
+                    if (qrResponse == null || !qrResponse.Success)
+                    {
+                        slotForThisQr.IsFull = false;
+                        MessageBox.Show($"Etiket kaydı oluşturulamadı: {qrResponse?.Message}\n{printed} etiket oluşturuldu, kalan {actualPrint - printed} etiket basılmadı.", "Hata", MessageBoxButton.OK, MessageBoxImage.Error);
+                        return;
+                    }
 
                     if (!string.IsNullOrEmpty(comPort) && comPort != "COM Port Bulunamadı")
                     {
@@ -327,6 +333,7 @@ namespace Depo_ve_Üretim_Takip.Views.Uretim
                             using var port = new SerialPort(comPort, baudRate, Parity.None, 8, StopBits.One);
                             port.ReadTimeout = 500;
                             port.WriteTimeout = 3000;
+                            port.Encoding = System.Text.Encoding.UTF8; // ^CI28: Türkçe harfler UTF-8 ile gider
                             port.Open();
                             port.Write(zpl);
                             port.Close();
@@ -366,7 +373,7 @@ namespace Depo_ve_Üretim_Takip.Views.Uretim
             string clr = color.Length > 20 ? color[..20] : color;
 
             return
-                "^XA^PW800^LL480" +
+                "^XA^CI28^PW800^LL480" +
                 // --- Sol panel: QR kod + qrData altında ---
                 $"^FO20,20^BQN,2,5^FDMA,{qrData}^FS" +
                 $"^FO20,220^A0N,18,18^FD{qrData}^FS" +

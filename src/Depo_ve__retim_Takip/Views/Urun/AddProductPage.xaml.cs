@@ -227,7 +227,12 @@ namespace Depo_ve_Üretim_Takip.Views.Urun
                         MaterialProductId = dep.MaterialProductId,
                         ConsumedQuantity = dep.ConsumedQuantity
                     };
-                    await ApiService.ExecuteAsync<object>(new ApiRequest { Action = "create", Table = "product_dependencies", Data = depData });
+                    var depRes = await ApiService.ExecuteAsync<object>(new ApiRequest { Action = "create", Table = "product_dependencies", Data = depData });
+                    if (depRes == null || !depRes.Success)
+                    {
+                        MessageBox.Show($"Ürün kaydedildi ancak bağımlılık kaydedilemedi ({dep.MaterialProductName}): {depRes?.Message}", "Hata", MessageBoxButton.OK, MessageBoxImage.Error);
+                        return;
+                    }
                 }
 
                 MessageBox.Show("Ürün başarıyla kaydedildi.", "Başarılı", MessageBoxButton.OK, MessageBoxImage.Information);
