@@ -131,12 +131,7 @@ namespace Depo_ve_Üretim_Takip.Modals
                 {
                     // Add the missing slots after the existing ones
                     var slotsResult = await ApiService.ExecuteAsync<List<WarehouseSlot>>(new ApiRequest { Action = "getAll", Table = "warehouse_slots", CompanyId = GlobalSettings.CurrentCompanyId });
-                    if (slotsResult == null || !slotsResult.Success)
-                    {
-                        MessageBox.Show("Depo kaydedildi ancak depo alanları okunamadı: " + slotsResult?.Message, "Hata", MessageBoxButton.OK, MessageBoxImage.Error);
-                        DialogResult = true;
-                        return;
-                    }
+                    if (SaveFailed(slotsResult, "depo alanları okunamadı")) return;
                     var existingSlots = slotsResult?.Data?.Where(s => s.WarehouseId == warehouseId).ToList() ?? new List<WarehouseSlot>();
                     int existingCount = existingSlots.Count;
 
@@ -157,12 +152,7 @@ namespace Depo_ve_Üretim_Takip.Modals
                                     companyId = GlobalSettings.CurrentCompanyId
                                 }
                             });
-                            if (slotResult == null || !slotResult.Success)
-                            {
-                                MessageBox.Show("Depo kaydedildi ancak depo alanı oluşturulamadı: " + slotResult?.Message, "Hata", MessageBoxButton.OK, MessageBoxImage.Error);
-                                DialogResult = true;
-                                return;
-                            }
+                            if (SaveFailed(slotResult, "depo alanı oluşturulamadı")) return;
                         }
                     }
 
@@ -175,12 +165,7 @@ namespace Depo_ve_Üretim_Takip.Modals
                             Table  = "warehouseproducts",
                             Id     = wp.Id
                         });
-                        if (deleteResult == null || !deleteResult.Success)
-                        {
-                            MessageBox.Show("Depo kaydedildi ancak ürün bağlantısı kaldırılamadı: " + deleteResult?.Message, "Hata", MessageBoxButton.OK, MessageBoxImage.Error);
-                            DialogResult = true;
-                            return;
-                        }
+                        if (SaveFailed(deleteResult, "ürün bağlantısı kaldırılamadı")) return;
                     }
 
                     foreach (var item in LstProducts.SelectedItems)
@@ -198,12 +183,7 @@ namespace Depo_ve_Üretim_Takip.Modals
                                 companyId = GlobalSettings.CurrentCompanyId
                             }
                         });
-                        if (linkResult == null || !linkResult.Success)
-                        {
-                            MessageBox.Show("Depo kaydedildi ancak ürün bağlantısı kaydedilemedi: " + linkResult?.Message, "Hata", MessageBoxButton.OK, MessageBoxImage.Error);
-                            DialogResult = true;
-                            return;
-                        }
+                        if (SaveFailed(linkResult, "ürün bağlantısı kaydedilemedi")) return;
                     }
                 }
 
@@ -214,6 +194,15 @@ namespace Depo_ve_Üretim_Takip.Modals
             {
                 MessageBox.Show("Bağlantı hatası: " + ex.Message, "Hata", MessageBoxButton.OK, MessageBoxImage.Error);
             }
+        }
+
+        // Depo kaydedildi ama sonraki adım başarısız: bildirilir, pencere kapanır ve sayfa depoyu yeniden yükler
+        private bool SaveFailed<T>(ApiResponse<T>? response, string what)
+        {
+            if (response != null && response.Success) return false;
+            MessageBox.Show($"Depo kaydedildi ancak {what}: " + response?.Message, "Hata", MessageBoxButton.OK, MessageBoxImage.Error);
+            DialogResult = true;
+            return true;
         }
 
         private void BtnCancel_Click(object sender, RoutedEventArgs e) => DialogResult = false;
