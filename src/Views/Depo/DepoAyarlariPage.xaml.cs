@@ -74,7 +74,7 @@ public partial class DepoAyarlariPage : Page
                     // Slots Logic
                     var whSlots = allSlots.Where(s => s.WarehouseId == w.Id).ToList();
                     vm.UsedSlots = whSlots.Count(s => s.IsFull || s.Quantity > 0);
-                    var rois = new List<SlotDisplayItem2>();
+                    var slotItems = new List<SlotDisplayItem>();
                     foreach(var s in whSlots.OrderBy(s => s.SlotNumber))
                     {
                         var qr = qrCodes.FirstOrDefault(q => q.WarehouseSlotId == s.Id);
@@ -92,7 +92,7 @@ public partial class DepoAyarlariPage : Page
                             }
                         }
                         
-                        rois.Add(new SlotDisplayItem2 { 
+                        slotItems.Add(new SlotDisplayItem { 
                             Id = s.Id,
                             WarehouseId = s.WarehouseId,
                             SlotNumber = s.SlotNumber,
@@ -101,7 +101,7 @@ public partial class DepoAyarlariPage : Page
                             ProductName = pName
                         });
                     }
-                    vm.FilledSlots = rois;
+                    vm.FilledSlots = slotItems;
                     _allWarehouses.Add(vm);
                 }
             }

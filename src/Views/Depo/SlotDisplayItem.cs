@@ -2,7 +2,7 @@ using Depo_ve_Üretim_Takip.Models;
 
 namespace Depo_ve_Üretim_Takip.Views.Depo
 {
-    public class SlotDisplayItem2 : WarehouseSlot
+    public class SlotDisplayItem : WarehouseSlot
     {
         public string SlotDisplayName => $"Alan {SlotNumber}";
     }

@@ -8,7 +8,7 @@ namespace Depo_ve_Üretim_Takip.Views.Depo
 {
     public class WarehouseViewModel : Warehouse, INotifyPropertyChanged
     {
-        public List<SlotDisplayItem2> FilledSlots { get; set; } = new List<SlotDisplayItem2>();
+        public List<SlotDisplayItem> FilledSlots { get; set; } = new List<SlotDisplayItem>();
 
         public event PropertyChangedEventHandler? PropertyChanged;
 
