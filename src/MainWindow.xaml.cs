@@ -85,6 +85,7 @@ public partial class MainWindow : Window
         _clock.Tick += (_, _) =>
             txtDateTime.Text = DateTime.Now.ToString("dd.MM.yyyy HH:mm:ss");
         _clock.Start();
+        Closed += (_, _) => _clock.Stop();
     }
 
     // ── Navigate ──────────────────────────────────────────────────

@@ -29,6 +29,7 @@ namespace Depo_ve_Üretim_Takip.Views.Auth
 
         private async Task LoginAsync()
         {
+            if (!BtnLogin.IsEnabled) return; // önceki giriş isteği sürüyor
             string username = TxtUsername.Text.Trim();
             string password = TxtPassword.Password;
 

@@ -98,7 +98,14 @@ namespace Depo_ve_Üretim_Takip.Views.Depo
                 if (File.Exists(item.FilePath))
                 {
                     var ps = new ProcessStartInfo(item.FilePath) { UseShellExecute = true };
-                    Process.Start(ps);
+                    try
+                    {
+                        Process.Start(ps);
+                    }
+                    catch (Exception ex)
+                    {
+                        MessageBox.Show("Dosya açılamadı: " + ex.Message, "Hata", MessageBoxButton.OK, MessageBoxImage.Error);
+                    }
                 }
                 else
                 {

@@ -303,7 +303,7 @@ namespace Depo_ve_Üretim_Takip.Views.Uretim
 
                     if (assignedWarehouseIds != null && !assignedWarehouseIds.Contains(slotForThisQr.WarehouseId))
                     {
-                        await ApiService.ExecuteAsync<object>(new ApiRequest
+                        var linkResponse = await ApiService.ExecuteAsync<object>(new ApiRequest
                         {
                             Action = "create",
                             Table = "warehouseproducts",
@@ -314,6 +314,12 @@ namespace Depo_ve_Üretim_Takip.Views.Uretim
                                 company_id = GlobalSettings.CurrentCompanyId
                             }
                         });
+                        if (linkResponse == null || !linkResponse.Success)
+                        {
+                            slotForThisQr.IsFull = false;
+                            MessageBox.Show($"Depo-ürün bağlantısı oluşturulamadı: {linkResponse?.Message}\n{printed} etiket oluşturuldu, kalan {actualPrint - printed} etiket basılmadı.", "Hata", MessageBoxButton.OK, MessageBoxImage.Error);
+                            return;
+                        }
                         assignedWarehouseIds.Add(slotForThisQr.WarehouseId);
                     }
 

@@ -103,7 +103,14 @@ namespace Depo_ve_Üretim_Takip.Views.Uretim
             {
                 if (File.Exists(report.FilePath))
                 {
-                    Process.Start(new ProcessStartInfo(report.FilePath) { UseShellExecute = true });
+                    try
+                    {
+                        Process.Start(new ProcessStartInfo(report.FilePath) { UseShellExecute = true });
+                    }
+                    catch (Exception ex)
+                    {
+                        MessageBox.Show("Dosya açılamadı: " + ex.Message, "Hata", MessageBoxButton.OK, MessageBoxImage.Error);
+                    }
                 }
                 else
                 {
